@@ -1,0 +1,6 @@
+namespace VehicleDynamics.AGX
+{
+    public interface IBucket
+    {
+    }
+}
