@@ -1,0 +1,7 @@
+namespace VehicleDynamics.ComponentBasedModel
+{
+    public interface IContainer
+    {
+        T GetVehicleComponent<T>();
+    }
+}

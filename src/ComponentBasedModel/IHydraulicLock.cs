@@ -1,0 +1,7 @@
+namespace VehicleDynamics.ComponentBasedModel
+{
+    public interface IHydraulicLock
+    {
+        bool IsLocked { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VehicleDynamics.ComponentBasedModel
+{
+    public interface IVehicleComponent
+    {
+        void InjectDependencies(IContainer container);
+    }
+}
