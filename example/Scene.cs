@@ -72,7 +72,7 @@ public class Scene
 
     public void Set(string field, object value)
     {
-        typeof(WheelLoaderController).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(Controller, value);
+        typeof(WheelLoaderController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Controller, value);
     }
 
     private static Constraint MakeConstraint(object native, float min, float max)
