@@ -228,6 +228,11 @@ namespace VehicleDynamics.AGX
                     return;
                 }
             }
+            if (FloatingMode)
+            {
+                BoomPrismaticForceDisable();
+                return;
+            }
             LockBoom();
         }
 

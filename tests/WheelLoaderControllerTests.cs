@@ -65,10 +65,10 @@ public class WheelLoaderControllerTests
     public void FloatingModeFreesTheBoomAndGivesItBack()
     {
         Scene scene = new Scene();
-        scene.Frame(1, 0, 0.5f, 30, 0, false, false);
+        scene.Frame(1, 0, 0.5f, 30, 0, false, true);
         RangeController range = scene.BoomPrismatic.GetController<RangeController>();
 
-        scene.Controller.FloatingModeEnabled(true);
+        scene.Frame(0, 0, 0.5f, 30, 0, false, true);
         Assert.Equal((false, 0, false), State(scene.BoomPrismatic));
         Assert.False(range.Enable);
         Assert.False(scene.BoomPrismatic.GetController<LockController>().enabled);
